@@ -1,0 +1,132 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using Language;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// StringTable reads config.dat and language.xml from the working folder, so each test
+	/// starts in a fresh, empty one.
+	/// </summary>
+	public class StringTableTests
+	{
+		const string OwnStrings = "<stringtables><stringtable culture=\"en\" description=\"English\"><string id=\"1\" value=\"Own\"/></stringtable></stringtables>";
+
+		public StringTableTests()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			Environment.CurrentDirectory = folder;
+		}
+
+		/// <summary>
+		/// A start as the first use of StringTable.Instance makes it, in the working folder.
+		/// </summary>
+		static StringTable Start()
+		{
+			return (StringTable)Activator.CreateInstance(typeof(StringTable), true);
+		}
+
+		static object Saved()
+		{
+			return new AMS.Profile.Xml("config.dat").GetValue("language", "culture", null);
+		}
+
+		[Fact]
+		public void StartTakesSavedElseSystemElseEnglishAndSavesIt()
+		{
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+				Assert.Equal("en", Start().SelectedCulture.Text);
+				Assert.Equal("en", Saved());
+
+				File.Delete("config.dat");
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-TW");
+				Assert.Equal("cht", Start().SelectedCulture.Text);
+
+				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+				Assert.Equal("cht", Start().SelectedCulture.Text);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			}
+		}
+
+		[Fact]
+		public void DisplayTextLooksUpIdsOnly()
+		{
+			StringTable table = Start();
+			table.SelectedCulture = table.GetCulture("en");
+			table.Load();
+
+			Assert.Equal("OK", table.GetDisplayText("#1"));
+			Assert.Equal("", table.GetDisplayText("#99"));
+			Assert.Equal("plain", table.GetDisplayText("plain"));
+			Assert.Throws<NullReferenceException>(() => table.GetDisplayText(null));
+		}
+
+		[Fact]
+		public void CulturesAreThoseOfTheDocument()
+		{
+			Culture[] cultures = Start().GetCultures();
+
+			Assert.Equal(new[] { "en", "chs", "cht" }, Array.ConvertAll(cultures, c => c.Text));
+			Assert.Equal("中文(繁體)", cultures[2].Description);
+		}
+
+		[Fact]
+		public void GetCultureFindsListedThenBuiltInElseNull()
+		{
+			StringTable table = Start();
+			Assert.Same(table.GetCultures()[1], table.GetCulture("CHS"));
+
+			File.WriteAllText("language.xml", OwnStrings);
+			table = Start();
+			Assert.Equal("中文(繁體)", table.GetCulture("cht").Description);
+			Assert.Null(table.GetCulture("xx"));
+		}
+
+		[Fact]
+		public void SwitchReloadsRaisesEventAndIsKeptForNextStart()
+		{
+			StringTable table = StringTable.Instance;
+			int loaded = 0;
+			EventHandler handler = delegate { loaded++; };
+			table.CultureLoaded += handler;
+			try
+			{
+				table.SelectedCulture = table.GetCulture("chs");
+				table.Load();
+				Assert.Equal(1, loaded);
+				Assert.Equal("确定", table.GetDisplayText("#1"));
+				Assert.Equal("chs", Start().SelectedCulture.Text);
+
+				table.SelectedCulture = new Culture("xx", "Unknown");
+				table.Load();
+				Assert.Equal("en", table.SelectedCulture.Text);
+				Assert.Equal("en", Saved());
+			}
+			finally
+			{
+				table.CultureLoaded -= handler;
+			}
+		}
+
+		[Fact]
+		public void OwnLanguageXmlReplacesEmbeddedUnlessMalformed()
+		{
+			File.WriteAllText("language.xml", OwnStrings);
+			StringTable table = Start();
+			Assert.Equal("Own", table.GetDisplayText("#1"));
+
+			File.WriteAllText("language.xml", "<stringtables>");
+			table.Load();
+			Assert.Equal("OK", table.GetDisplayText("#1"));
+		}
+	}
+}
