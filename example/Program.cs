@@ -38,7 +38,8 @@ namespace Example
 			for(int i = 1; i < args.Length; i++)
 			{
 				string text = table.GetDisplayText(args[i]);
-				Console.WriteLine(args[i] + ": " + text + " | GetText: " + Util.GetText(text));
+				Console.WriteLine(args[i] + ": " + text + " | GetText: " + Util.GetText(text)
+					+ " | ToCHS: " + Util.ToCHS(text) + " | ToCHT: " + Util.ToCHT(text));
 			}
 		}
 	}

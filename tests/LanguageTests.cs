@@ -11,11 +11,11 @@ namespace Tests
 	/// StringTable reads config.dat and language.xml from the working folder, so each test
 	/// starts in a fresh, empty one.
 	/// </summary>
-	public class StringTableTests
+	public class LanguageTests
 	{
 		const string OwnStrings = "<stringtables><stringtable culture=\"en\" description=\"English\"><string id=\"1\" value=\"Own\"/></stringtable></stringtables>";
 
-		public StringTableTests()
+		public LanguageTests()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(folder);
@@ -127,6 +127,24 @@ namespace Tests
 			File.WriteAllText("language.xml", "<stringtables>");
 			table.Load();
 			Assert.Equal("OK", table.GetDisplayText("#1"));
+		}
+
+		[Fact]
+		public void ScriptsConvertBothWays()
+		{
+			Assert.Equal("簡體中文", Util.ToCHT("简体中文"));
+			Assert.Equal("简体中文", Util.ToCHS("簡體中文"));
+		}
+
+		[Fact]
+		public void GetTextConvertsOnlyUnderCht()
+		{
+			StringTable table = StringTable.Instance;
+			table.SelectedCulture = table.GetCulture("cht");
+			Assert.Equal("簡體中文", Util.GetText("简体中文"));
+
+			table.SelectedCulture = table.GetCulture("chs");
+			Assert.Equal("简体中文", Util.GetText("简体中文"));
 		}
 	}
 }
