@@ -38,7 +38,7 @@ namespace Language
 				Culture c = cultures[i];
 				// SystemLanguage is a three-letter Windows code, so only cultures whose text
 				// matches it case-insensitively are picked. If several match, the last one wins.
-				if(c.Text.ToLower() == SystemLanguage.ToLower())
+				if(c != null && c.Text.ToLower() == SystemLanguage.ToLower())
 				{
 					culture = c.Text;
 					description = c.Description;
@@ -173,17 +173,15 @@ namespace Language
                     }
 				}
 				
-				// This lookup is exact and case-sensitive, unlike the check above. A culture that
-				// differs only in case gives a null node here.
+				// Like the check above, this lookup ignores case and surrounding spaces.
 				XmlNode node = GetStringTableNode(doc, SelectedCulture.Text);
 				XmlNodeList childNodes = node.ChildNodes;
 				foreach(XmlNode n in childNodes)
 				{
-					// Hashtable.Add throws on a duplicate id, which ends the load partway.
+					// A later entry with the same id replaces an earlier one.
 					if(n.Attributes != null)
-						stringTable.Add(
-							n.Attributes["id"].InnerText.Trim(),
-							n.Attributes["value"].InnerText.Trim());
+						stringTable[n.Attributes["id"].InnerText.Trim()] =
+							n.Attributes["value"].InnerText.Trim();
 				}
 			}
 			finally
@@ -290,7 +288,7 @@ namespace Language
 			// defaults below are used only when the file has no match.
 			foreach(Culture c in cultures)
 			{
-				if(c.Text.ToLower() == threeLetterWindowsLanguageName.ToLower())
+				if(c != null && c.Text.ToLower() == threeLetterWindowsLanguageName.ToLower())
 					return c;
 			}
 			
@@ -316,7 +314,7 @@ namespace Language
 				if(n.Attributes != null)
 				{
 					string cul = n.Attributes["culture"].InnerText.Trim();
-					if(cul == culture)
+					if(cul.ToLower() == culture.ToLower().Trim())
 						return n;
 				}
 			}

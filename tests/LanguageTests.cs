@@ -130,6 +130,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void StartCopesWithCultureCaseDuplicateIdsAndComments()
+		{
+			new AMS.Profile.Xml("config.dat").SetValue("language", "culture", "CHT");
+			Assert.Equal("確定", Start().GetDisplayText("#1"));
+
+			File.WriteAllText("language.xml", "<stringtables><!-- own --><stringtable culture=\"en\" description=\"English\"><string id=\"1\" value=\"Old\"/><string id=\"1\" value=\"New\"/></stringtable></stringtables>");
+			StringTable table = Start();
+			Assert.Equal("New", table.GetDisplayText("#1"));
+			Assert.Equal("中文(繁體)", table.GetCulture("cht").Description);
+		}
+
+		[Fact]
 		public void ScriptsConvertBothWays()
 		{
 			Assert.Equal("簡體中文", Util.ToCHT("简体中文"));
