@@ -38,6 +38,7 @@ namespace Tests
 		[Fact]
 		public void StartTakesSavedElseSystemElseEnglishAndSavesIt()
 		{
+			CultureInfo original = Thread.CurrentThread.CurrentCulture;
 			try
 			{
 				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
@@ -53,7 +54,7 @@ namespace Tests
 			}
 			finally
 			{
-				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+				Thread.CurrentThread.CurrentCulture = original;
 			}
 		}
 
