@@ -407,7 +407,7 @@ namespace Language
 			byte[] buffer = new byte[strSrc.Length];
 			// 0x0804 is the Chinese (PRC) locale. The text is mapped as GBK bytes into a buffer
 			// the same length as the source.
-			LCMapString(0x0804, LCMAP_SIMPLIFIED_CHINESE, strSrc, -1, buffer, strSrc.Length);
+			LCMapString(0x0804, LCMAP_SIMPLIFIED_CHINESE, strSrc, strSrc.Length, buffer, strSrc.Length);
 			string result = objEncoding.GetString(buffer);
 			return result;
 		}
@@ -422,7 +422,7 @@ namespace Language
 			Encoding objEncoding = System.Text.Encoding.GetEncoding("gbk");
 			byte[] strSrc = objEncoding.GetBytes(chs);
 			byte[] buffer = new byte[strSrc.Length];
-			LCMapString(0x0804, LCMAP_TRADITIONAL_CHINESE, strSrc, -1, buffer, strSrc.Length);
+			LCMapString(0x0804, LCMAP_TRADITIONAL_CHINESE, strSrc, strSrc.Length, buffer, strSrc.Length);
 			string result = objEncoding.GetString(buffer);
 			return result;
 		}

@@ -12,8 +12,9 @@
 
 int LCMapString(int Locale, int dwMapFlags, char *lpSrcStr, int cchSrc, char *lpDestStr, int cchDest)
 {
-	/* -1 means "up to a NUL", but the caller's buffer need not hold one. */
-	size_t srcLength = cchSrc < 0 ? strnlen(lpSrcStr, cchDest) : (size_t)cchSrc;
+	/* -1 means the source ends at its NUL, which is mapped and counted too. */
+	int withNul = cchSrc < 0;
+	size_t srcLength = withNul ? strlen(lpSrcStr) : (size_t)cchSrc;
 	size_t utf8Size = srcLength * 2 + 1;
 	char *utf8 = calloc(utf8Size, 1);
 	char *in = lpSrcStr, *out = utf8;
@@ -35,14 +36,23 @@ int LCMapString(int Locale, int dwMapFlags, char *lpSrcStr, int cchSrc, char *lp
 	if(converted == NULL)
 		return 0;
 
+	/* A result that does not fit in cchDest fails with 0 and leaves lpDestStr untouched. */
+	size_t gbkSize = strlen(converted) + 1;
+	char *gbk = calloc(gbkSize, 1);
 	in = converted;
-	inLeft = strlen(converted);
-	out = lpDestStr;
-	outLeft = cchDest;
+	inLeft = gbkSize - 1;
+	out = gbk;
+	outLeft = gbkSize - 1;
 	iconv_t toGbk = iconv_open("GBK", "UTF-8");
 	iconv(toGbk, &in, &inLeft, &out, &outLeft);
 	iconv_close(toGbk);
 	opencc_convert_utf8_free(converted);
 
-	return cchDest - (int)outLeft;
+	int length = (int)(out - gbk) + withNul;
+	if(length > cchDest)
+		length = 0;
+	else
+		memcpy(lpDestStr, gbk, length);
+	free(gbk);
+	return length;
 }
