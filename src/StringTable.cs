@@ -128,7 +128,7 @@ namespace Language
 		{
 			lock(this)
 			{
-			System.Xml.XmlDocument doc = new XmlDocument();
+			XmlDocument doc = new XmlDocument();
 			// With no resolver, no external DTDs or entities are fetched while parsing.
 			doc.XmlResolver = null;
 			try
@@ -207,8 +207,7 @@ namespace Language
 				{
 					string culture = n.Attributes["culture"].InnerText.Trim();
 					string description = n.Attributes["description"].InnerText.Trim();
-					Culture c = new Culture(culture, description);
-					cultures[i++] = c;
+					cultures[i++] = new Culture(culture, description);
 				}
 			}
 			
@@ -228,7 +227,7 @@ namespace Language
 
 			lock(this)
 			{
-				System.Xml.XmlDocument doc = new XmlDocument();
+				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
 				Culture[] cultures = null;
 				try
@@ -256,8 +255,7 @@ namespace Language
 						{
 							string culture = n.Attributes["culture"].InnerText.Trim();
 							string description = n.Attributes["description"].InnerText.Trim();
-							Culture c = new Culture(culture, description);
-							cultures[i++] = c;
+							cultures[i++] = new Culture(culture, description);
 						}
 					}
 				}
@@ -402,14 +400,13 @@ namespace Language
 		/// <returns></returns>
 		public static string ToCHS(string cht)
 		{
-			Encoding objEncoding  = System.Text.Encoding.GetEncoding("GBK");
+			Encoding objEncoding  = Encoding.GetEncoding("GBK");
 			byte[] strSrc = objEncoding.GetBytes(cht);
 			byte[] buffer = new byte[strSrc.Length];
 			// 0x0804 is the Chinese (PRC) locale. The text is mapped as GBK bytes into a buffer
 			// the same length as the source.
 			LCMapString(0x0804, LCMAP_SIMPLIFIED_CHINESE, strSrc, strSrc.Length, buffer, strSrc.Length);
-			string result = objEncoding.GetString(buffer);
-			return result;
+			return objEncoding.GetString(buffer);
 		}
 
 		/// <summary>
@@ -419,12 +416,11 @@ namespace Language
 		/// <returns></returns>
 		public static string ToCHT(string chs)
 		{
-			Encoding objEncoding = System.Text.Encoding.GetEncoding("gbk");
+			Encoding objEncoding = Encoding.GetEncoding("gbk");
 			byte[] strSrc = objEncoding.GetBytes(chs);
 			byte[] buffer = new byte[strSrc.Length];
 			LCMapString(0x0804, LCMAP_TRADITIONAL_CHINESE, strSrc, strSrc.Length, buffer, strSrc.Length);
-			string result = objEncoding.GetString(buffer);
-			return result;
+			return objEncoding.GetString(buffer);
 		}
 
 		/// <summary>
