@@ -10,6 +10,17 @@
 
 #define LCMAP_TRADITIONAL_CHINESE 0x04000000
 
+/* Converts srcLength bytes of src from one encoding to another into dest; returns the bytes written. */
+static size_t Recode(const char *to, const char *from, char *src, size_t srcLength, char *dest, size_t destSize)
+{
+	char *in = src, *out = dest;
+	size_t inLeft = srcLength, outLeft = destSize;
+	iconv_t cd = iconv_open(to, from);
+	iconv(cd, &in, &inLeft, &out, &outLeft);
+	iconv_close(cd);
+	return out - dest;
+}
+
 int LCMapString(int Locale, int dwMapFlags, char *lpSrcStr, int cchSrc, char *lpDestStr, int cchDest)
 {
 	/* -1 means the source ends at its NUL, which is mapped and counted too. */
@@ -17,12 +28,7 @@ int LCMapString(int Locale, int dwMapFlags, char *lpSrcStr, int cchSrc, char *lp
 	size_t srcLength = withNul ? strlen(lpSrcStr) : (size_t)cchSrc;
 	size_t utf8Size = srcLength * 2 + 1;
 	char *utf8 = calloc(utf8Size, 1);
-	char *in = lpSrcStr, *out = utf8;
-	size_t inLeft = srcLength, outLeft = utf8Size - 1;
-
-	iconv_t toUtf8 = iconv_open("UTF-8", "GBK");
-	iconv(toUtf8, &in, &inLeft, &out, &outLeft);
-	iconv_close(toUtf8);
+	Recode("UTF-8", "GBK", lpSrcStr, srcLength, utf8, utf8Size - 1);
 
 	opencc_t od = opencc_open(dwMapFlags & LCMAP_TRADITIONAL_CHINESE ? "s2t.json" : "t2s.json");
 	if(od == (opencc_t)-1)
@@ -37,18 +43,11 @@ int LCMapString(int Locale, int dwMapFlags, char *lpSrcStr, int cchSrc, char *lp
 		return 0;
 
 	/* A result that does not fit in cchDest fails with 0 and leaves lpDestStr untouched. */
-	size_t gbkSize = strlen(converted) + 1;
-	char *gbk = calloc(gbkSize, 1);
-	in = converted;
-	inLeft = gbkSize - 1;
-	out = gbk;
-	outLeft = gbkSize - 1;
-	iconv_t toGbk = iconv_open("GBK", "UTF-8");
-	iconv(toGbk, &in, &inLeft, &out, &outLeft);
-	iconv_close(toGbk);
+	size_t convertedLength = strlen(converted);
+	char *gbk = calloc(convertedLength + 1, 1);
+	int length = (int)Recode("GBK", "UTF-8", converted, convertedLength, gbk, convertedLength) + withNul;
 	opencc_convert_utf8_free(converted);
 
-	int length = (int)(out - gbk) + withNul;
 	if(length > cchDest)
 		length = 0;
 	else
